@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Code.Game.OfficeGame.Entities
+{
+    public abstract class InteractableEntity : MonoBehaviour
+    {
+        public abstract void Interact();
+    }
+}

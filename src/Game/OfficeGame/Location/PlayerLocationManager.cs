@@ -1,0 +1,27 @@
+using Code.Infrastructure.SceneLoader;
+using KinematicCharacterController;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Code.Game.OfficeGame.Location
+{
+    public class PlayerLocationManager
+    {
+        private ISceneLoader _sceneLoader;
+
+        public PlayerLocationManager(ISceneLoader sceneLoader, KinematicCharacterMotor kinematicCharacterController)
+        {
+            _sceneLoader = sceneLoader;
+            
+            var lastPositionData = new PlayerLastPositionData
+            {
+                Position = Vector3.zero,
+                Rotation = Quaternion.identity,
+                LocationID = LocationIDs.TestOffice
+            };
+
+            _sceneLoader.LoadSceneAsync((SceneId)lastPositionData.LocationID, LoadSceneMode.Additive);
+            kinematicCharacterController.SetPositionAndRotation(lastPositionData.Position, lastPositionData.Rotation);
+        }
+    }
+}

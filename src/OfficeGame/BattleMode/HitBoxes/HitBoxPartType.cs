@@ -1,0 +1,10 @@
+/*
+ * Body parts a hitbox can belong to: head, chest, arm and leg.
+ */
+namespace Code.OfficeGame.BattleMode.HitBoxes
+{
+    public enum HitBoxPartType
+    {
+        Head, Chest, Arm, Leg
+    }
+}
