@@ -5,7 +5,7 @@ using Code.Infrastructure.StateMachine;
 
 namespace Code.Infrastructure.App
 {
-    [StateMachine(typeof(AppStateMachineContext), typeof(AppStates))]
+    [global::Code.Infrastructure.Generators.StateMachine(typeof(AppStateMachineContext), typeof(AppStates))]
     public class AppStateMachine : AbstractStateMachine<AppStates, AppStateMachineContext>
     {
         public AppStateMachine(AppStateMachineContext context) : base(context)

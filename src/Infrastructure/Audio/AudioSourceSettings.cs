@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Code.Infrastructure.Audio
 {
     [CreateAssetMenu(fileName = "AudioSourceSettings", menuName = "Configs/Audio/AudioSourceSettings")]
-    [Config("Configs/Audio/AudioSourceSettings", isMany: true)]
+    [Config("Configs/Audio/AudioSourceSettings", multiple: true)]
     public class AudioSourceSettings : ScriptableObject
     {
         public float spatialBlend;

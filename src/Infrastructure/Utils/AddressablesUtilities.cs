@@ -9,7 +9,7 @@ namespace Code.Infrastructure.Utils
 {
     public static class AddressablesUtilities
     {
-        public static async UniTask<bool> CheckLabelExists(string labelName)
+        public static async UniTask<bool> CheckLabelExists(this string labelName)
         {
             if (labelName == null)
                 return false;

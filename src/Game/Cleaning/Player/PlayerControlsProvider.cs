@@ -29,8 +29,8 @@ namespace Code.Game.Cleaning.Player
             _cameraTransform = cameraStateMachine.Camera.transform;
             
             _inputService = inputService;
-            _inputService.BindActionPerformed(InputActionMapType.Player, InputActionType.Movement, MovementPerformed);
-            _inputService.BindActionCancelled(InputActionMapType.Player, InputActionType.Movement, MovementCancelled);
+            _inputService.BindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement, MovementPerformed);
+            _inputService.BindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement, MovementCancelled);
         }
         
         private void MovementCancelled(InputAction.CallbackContext obj)
@@ -64,8 +64,8 @@ namespace Code.Game.Cleaning.Player
         {
             // Passing the same method groups as in Construct lets the input service match and
             // remove the delegates it registered.
-            _inputService.UnbindActionPerformed(InputActionMapType.Player, InputActionType.Movement, MovementPerformed);
-            _inputService.UnbindActionCancelled(InputActionMapType.Player, InputActionType.Movement, MovementCancelled);
+            _inputService.UnbindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement, MovementPerformed);
+            _inputService.UnbindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Movement, MovementCancelled);
         }
     }
 }

@@ -20,6 +20,8 @@ namespace Code.Game.Gameplay.Player
         private Transform _target;
         private Vector2 _mouseDelta;
 
+        public OpenMovementCameraState(CameraStateMachineContext context) : base(context) { }
+
         /// <summary>
         /// Snaps the camera to the target's position and rotation at once; afterwards LateUpdate
         /// copies only the position.
@@ -46,8 +48,8 @@ namespace Code.Game.Gameplay.Player
         
         public override UniTask EnterState()
         {
-            Context.InputService.BindActionPerformed(InputActionMapType.Player, InputActionType.Look, LookPerformed);
-            Context.InputService.BindActionCancelled(InputActionMapType.Player, InputActionType.Look, LookCancelled);
+            Context.InputService.BindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookPerformed);
+            Context.InputService.BindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookCancelled);
             
             return UniTask.CompletedTask;
         }
@@ -56,8 +58,8 @@ namespace Code.Game.Gameplay.Player
         {
             // The same method groups as in EnterState are passed, so the registered delegates
             // match and are removed.
-            Context.InputService.UnbindActionPerformed(InputActionMapType.Player, InputActionType.Look, LookPerformed);
-            Context.InputService.UnbindActionCancelled(InputActionMapType.Player, InputActionType.Look, LookCancelled);
+            Context.InputService.UnbindActionPerformed((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookPerformed);
+            Context.InputService.UnbindActionCancelled((int)ActionMappings.OpenMovement, (int)OpenMovementActions.Watchment, LookCancelled);
 
             return UniTask.CompletedTask;
         }

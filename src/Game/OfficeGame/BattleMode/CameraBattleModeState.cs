@@ -41,14 +41,14 @@ namespace Code.Game.OfficeGame.BattleMode
 
         public override UniTask EnterState()
         {
-            Context.InputService.BindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.MoveCamera, SetMovement);
-            Context.InputService.BindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.MoveCamera, ResetMovement);
+            Context.InputService.BindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Movement, SetMovement);
+            Context.InputService.BindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Movement, ResetMovement);
             
-            Context.InputService.BindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.LookCamera, LookPerformed);
-            Context.InputService.BindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.LookCamera, LookCancelled);
+            Context.InputService.BindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Watchment, LookPerformed);
+            Context.InputService.BindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Watchment, LookCancelled);
             
-            Context.InputService.BindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.RightClick, RightClickPerformed);
-            Context.InputService.BindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.RightClick, RightClickCancelled);
+            Context.InputService.BindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.RightClick, RightClickPerformed);
+            Context.InputService.BindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.RightClick, RightClickCancelled);
 
             var camTransform = Context.cameraLoadedData.Camera.transform;
 
@@ -68,14 +68,14 @@ namespace Code.Game.OfficeGame.BattleMode
 
         public override UniTask ExitState()
         {
-            Context.InputService.UnbindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.MoveCamera, SetMovement);
-            Context.InputService.UnbindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.MoveCamera, ResetMovement);
+            Context.InputService.UnbindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Movement, SetMovement);
+            Context.InputService.UnbindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Movement, ResetMovement);
             
-            Context.InputService.UnbindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.LookCamera, LookPerformed);
-            Context.InputService.UnbindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.LookCamera, LookCancelled);
+            Context.InputService.UnbindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Watchment, LookPerformed);
+            Context.InputService.UnbindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.Watchment, LookCancelled);
             
-            Context.InputService.UnbindActionPerformed(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.RightClick, RightClickPerformed);
-            Context.InputService.UnbindActionCancelled(Infrastructure.Input.ActionMappings.BattleMode, Infrastructure.Input.BattleActions.RightClick, RightClickCancelled);
+            Context.InputService.UnbindActionPerformed((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.RightClick, RightClickPerformed);
+            Context.InputService.UnbindActionCancelled((int)Infrastructure.Input.ActionMappings.BattleMode, (int)Infrastructure.Input.BattleModeActions.RightClick, RightClickCancelled);
             
             return UniTask.CompletedTask;
         }

@@ -8,7 +8,6 @@ using Code.OfficeGame.BattleMode.Timeline;
 using Code.OfficeGame.BattleMode.UI;
 using Code.OfficeGame.Player;
 using Code.Infrastructure.App;
-using Code.Infrastructure.App.States;
 using Code.Infrastructure.Camera;
 using Code.Infrastructure.Generators;
 using Code.Infrastructure.Input;
@@ -39,7 +38,7 @@ namespace Code.Game.OfficeGame.GameStates
         public override async UniTask EnterState()
         {
             Context.InputService.EnableMap(ActionMappings.Debug);
-            Context.InputService.BindActionPerformed(ActionMappings.Debug, DebugActions.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.BindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             Context.InputService.EnableMap(ActionMappings.BattleMode);
             
             var container = Context.SceneContainerManager.ScenesContainers[SceneId.Testing];
@@ -107,7 +106,7 @@ namespace Code.Game.OfficeGame.GameStates
             }
             
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, DebugActions.ToggleBattleMode, ToggleBattleMode);
+            Context.InputService.UnbindActionPerformed((int)ActionMappings.Debug, (int)DebugActions.ToggleBattleMode, ToggleBattleMode);
             
             Context.InputService.DisableMap(ActionMappings.BattleMode);
         }

@@ -20,7 +20,7 @@ namespace Code.Game.OfficeGame.Location
                 LocationID = LocationIDs.TestOffice
             };
 
-            _sceneLoader.LoadSceneAsync((SceneId)lastPositionData.LocationID, LoadSceneMode.Additive);
+            _sceneLoader.LoadSceneAsync((SceneId)lastPositionData.LocationID, LoadSceneMode.Additive, false);
             kinematicCharacterController.SetPositionAndRotation(lastPositionData.Position, lastPositionData.Rotation);
         }
     }

@@ -3,6 +3,7 @@ using Code.Game.Gameplay.Player;
 using Code.Infrastructure.Camera;
 using Code.Infrastructure.Input;
 using Code.OfficeGame.BattleMode.Actions.Player;
+using Code.OfficeGame.BattleMode.Timeline;
 using Cysharp.Threading.Tasks;
 using KinematicCharacterController;
 using Reflex.Attributes;
@@ -133,13 +134,13 @@ namespace Code.OfficeGame.BattleMode.Actions
 
             _targetPosition = _movementController.transform.position;
 
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.SelectPosition,
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Select,
                 SelectPosition);
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.ConfirmPosition,
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Confirm,
                 ConfirmPosition);
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.CancelPosition,
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Cancel,
                 CancelPosition);
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.MarkPosition,
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Watchment,
                 MarkPosition);
 
             _playerDecisionMarker.Toggle(true);
@@ -149,19 +150,19 @@ namespace Code.OfficeGame.BattleMode.Actions
             
             _playerDecisionMarker.Toggle(false);
 
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.SelectPosition,
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Select,
                 SelectPosition);
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.ConfirmPosition,
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Confirm,
                 ConfirmPosition);
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.CancelPosition,
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Cancel,
                 CancelPosition);
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.MarkPosition,
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Watchment,
                 MarkPosition);
 
             _waitForEnterTokenSource.Dispose();
             _waitForEnterTokenSource = null;
 
-            Finished = _decisionResultCode != BattleActionDecisionResultCode.Deciding;
+            Finished = _decisionResultCode == BattleActionDecisionResultCode.Deciding;
 
             return new BattleActionDecisionResult
             {
@@ -216,7 +217,7 @@ namespace Code.OfficeGame.BattleMode.Actions
             }
 
             float effectiveDistance = Mathf.Max(0f, totalDistance - StoppingDistance);
-            float maxStepPerTick = _movementController.MaxStableMoveSpeed * TimelineBattleModeManager.TickDelta;
+            float maxStepPerTick = _movementController.MaxStableMoveSpeed * BattleTimeline.TickDelta;
 
             if (maxStepPerTick <= 0.0001f)
                 return 0;

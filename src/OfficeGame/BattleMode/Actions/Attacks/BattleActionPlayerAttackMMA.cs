@@ -41,8 +41,8 @@ namespace Code.OfficeGame.BattleMode.Actions.Attacks
             _waitForEnterTokenSource = new CancellationTokenSource();
             _decisionResultCode = BattleActionDecisionResultCode.CancelDecision;
             
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.ConfirmPosition, ConfirmAttack);
-            _inputService.BindActionPerformed(InputMapType.Player, PlayerAction.CancelPosition,
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Confirm, ConfirmAttack);
+            _inputService.BindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Cancel,
                 CancelAttack);
 
             holoCop.Simulate(TickHoloCopy, _waitForEnterTokenSource.Token).Forget();
@@ -50,8 +50,8 @@ namespace Code.OfficeGame.BattleMode.Actions.Attacks
             await UniTask.WaitUntilCanceled(_waitForEnterTokenSource.Token, PlayerLoopTiming.Update)
                 .SuppressCancellationThrow();
             
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.ConfirmPosition, ConfirmAttack);
-            _inputService.UnbindActionPerformed(InputMapType.Player, PlayerAction.CancelPosition,
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Confirm, ConfirmAttack);
+            _inputService.UnbindActionPerformed((int)ActionMappings.BattleMode, (int)BattleModeActions.Cancel,
                 CancelAttack);
             
             _currentFrame = 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Code.Game.Gameplay.Player;
+using Code.OfficeGame.BattleMode.Timeline;
 using Cysharp.Threading.Tasks;
 using KinematicCharacterController;
 using UnityEngine;
@@ -79,15 +80,15 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
                 {
                     await UniTask.Yield(PlayerLoopTiming.Update, ctx);
                     accumulator += Time.unscaledDeltaTime;
-                    while (accumulator >= TimelineBattleModeManager.TickDelta)
+                    while (accumulator >= BattleTimeline.TickDelta)
                     {
-                        accumulator -= TimelineBattleModeManager.TickDelta;
+                        accumulator -= BattleTimeline.TickDelta;
                         if (_action == null) return;
                         
-                        bool result = _action.Invoke(this, TimelineBattleModeManager.TickDelta);
+                        bool result = _action.Invoke(this, BattleTimeline.TickDelta);
                         
-                        animator.Update(TimelineBattleModeManager.TickDelta);
-                        Physics.Simulate(TimelineBattleModeManager.TickDelta);
+                        animator.Update(BattleTimeline.TickDelta);
+                        Physics.Simulate(BattleTimeline.TickDelta);
                         Physics.SyncTransforms();
                         
                         if (result) ReturnToSnapshot();
