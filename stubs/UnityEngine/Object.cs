@@ -121,6 +121,12 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type component in components)
+                AddComponent(component);
+        }
+
         public GameObject(string name)
         {
             this.name = name;
