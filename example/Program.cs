@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection.Emit;
 using System.Threading;
 using Code.Game;
 using Code.Game.Cleaning.Player;
@@ -131,7 +132,7 @@ namespace Example
         public static bool Play()
         {
             foreach (Type type in typeof(PapaInstaller).Assembly.GetTypes().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
-                type.TypeInitializer?.Invoke(null, null);
+                RunStaticConstructor(type);
             if (EditorSceneManager.playModeStartScene == null)
             {
                 Console.WriteLine("No play-mode start scene to play");
@@ -140,6 +141,16 @@ namespace Example
 
             EditorApplication.EnterPlaymode();
             return true;
+        }
+
+        /// <summary>The editor runs these on every domain reload; .NET runs a static constructor once, so it is called directly.</summary>
+        private static void RunStaticConstructor(Type type)
+        {
+            var call = new DynamicMethod("InitializeOnLoad", null, Type.EmptyTypes, type.Module, true);
+            ILGenerator il = call.GetILGenerator();
+            il.Emit(OpCodes.Call, type.TypeInitializer!);
+            il.Emit(OpCodes.Ret);
+            call.Invoke(null, null);
         }
     }
 }
