@@ -4,6 +4,7 @@ using Code.Game.Gameplay.Player;
 using Code.Infrastructure.App;
 using Code.Infrastructure.Camera;
 using Code.Infrastructure.SceneLoader;
+using Cysharp.Threading.Tasks;
 using Example;
 using Reflex.Core;
 using UnityEngine;
@@ -29,6 +30,18 @@ namespace Tests
         protected static Transform Camera => CameraMachine.Camera.transform;
         protected static GameObject Player => Object.FindAnyObjectByType<PlayerControlsProvider>()?.gameObject;
         protected static string[] Buttons => Object.FindObjectsByType<Button>().Select(b => b.name).ToArray();
+
+        protected T Await<T>(UniTask<T> task)
+        {
+            RunUntil(() => task.Status != UniTaskStatus.Pending);
+            return task.GetAwaiter().GetResult();
+        }
+
+        protected void Await(UniTask task)
+        {
+            RunUntil(() => task.Status != UniTaskStatus.Pending);
+            task.GetAwaiter().GetResult();
+        }
 
         protected static InputAction Action(string path) => ProjectAssets.Input.FindAction(path);
 
