@@ -113,10 +113,10 @@ namespace Example
             Transform view = camera.Camera.transform;
             Console.WriteLine($"App: {root.Resolve<AppStateMachine>().CurrentState}, camera: {camera.CurrentState}");
             if (player != null)
-                Console.WriteLine($"Player at {player.position}, yaw {player.eulerAngles.y:F0}");
+                Console.WriteLine($"Player at {player.position}, yaw {player.rotation.eulerAngles.y:F0}");
             if (Object.FindAnyObjectByType<HoloCop>() is { } holo)
                 Console.WriteLine($"Holo copy previewing at {holo.transform.position}");
-            Console.WriteLine($"Camera at {view.position}, pitch {Signed(view.eulerAngles.x):F0}, yaw {view.eulerAngles.y:F0}");
+            Console.WriteLine($"Camera at {view.position}, pitch {Signed(view.rotation.eulerAngles.x):F0}, yaw {view.rotation.eulerAngles.y:F0}");
             string buttons = string.Join(", ", Object.FindObjectsByType<Button>().Select(b => b.name));
             string rows = string.Join("; ", Object.FindObjectsByType<Text>().Select(t => t.text));
             if (buttons.Length + rows.Length > 0)

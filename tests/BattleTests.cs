@@ -45,10 +45,10 @@ namespace Tests
             Assert.Equal(start.z + 2f, Camera.position.z, 1);
 
             Hold("BattleMode/Watchment", 100, 0, 3);
-            Assert.Equal(0f, Camera.eulerAngles.y, 1);
+            Assert.Equal(0f, Camera.rotation.eulerAngles.y, 1);
             Action("BattleMode/RightClick").Hold();
             Hold("BattleMode/Watchment", 100, 0, 3);
-            Assert.Equal(30f, Camera.eulerAngles.y, 1);
+            Assert.Equal(30f, Camera.rotation.eulerAngles.y, 1);
 
             Hold("BattleMode/Watchment", 0, -1000, 1);
             Hold("BattleMode/Movement", 0, 1, 30);

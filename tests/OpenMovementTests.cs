@@ -27,12 +27,12 @@ namespace Tests
         public void CameraFollowsTheTargetTurnsWithWatchmentClampsPitchAndStopsOnRelease()
         {
             Hold("OpenMovement/Watchment", 100, -50, 3);
-            Assert.Equal(30f, Camera.eulerAngles.y, 1);
-            Assert.Equal(15f, Camera.eulerAngles.x, 1);
+            Assert.Equal(30f, Camera.rotation.eulerAngles.y, 1);
+            Assert.Equal(15f, Camera.rotation.eulerAngles.x, 1);
 
             Hold("OpenMovement/Watchment", 0, -10000, 2);
             EngineLoop.Run(5);
-            Assert.Equal(90f, Camera.eulerAngles.x, 1);
+            Assert.Equal(90f, Camera.rotation.eulerAngles.x, 1);
 
             Hold("OpenMovement/Movement", 0, 1, 20);
             Vector3 head = Player.GetComponentInChildren<PlayerCameraTarget>().transform.position;

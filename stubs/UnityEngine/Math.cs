@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x, y;
 
@@ -12,14 +12,6 @@ namespace UnityEngine
 
         public static Vector2 zero => new(0, 0);
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-        public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-        public bool Equals(Vector2 other) => this == other;
-        public override bool Equals(object obj) => obj is Vector2 v && this == v;
-        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
@@ -152,8 +144,6 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
         public Vector3 eulerAngles
         {
             get
@@ -191,8 +181,6 @@ namespace UnityEngine
             Vector3 u = Vector3.Cross(f, r);
             return FromMatrix(r, u, f);
         }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {

@@ -12,19 +12,17 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime => 0.02f;
-        public static float time { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
 
         internal static void Advance(float delta)
         {
             deltaTime = delta;
-            time += delta;
             frameCount++;
         }
 
         internal static void Reset()
         {
-            deltaTime = time = 0f;
+            deltaTime = 0f;
             frameCount = 0;
         }
     }

@@ -96,7 +96,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -117,7 +116,6 @@ namespace UnityEngine
         private bool _activeSelf = true;
 
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
 
@@ -139,7 +137,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public Scene scene => transform.root.gameObject.ownScene;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -209,7 +206,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal readonly List<Transform> children = new();
         [NonSerialized] private Transform _parent;
@@ -225,8 +222,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 position
         {
@@ -240,11 +235,9 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
 
@@ -276,8 +269,6 @@ namespace UnityEngine
             if (worldPositionStays)
                 SetPositionAndRotation(worldPosition, worldRotation);
         }
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     /// <summary>Copies a GameObject hierarchy the way Instantiate does: serialized fields are copied and
@@ -304,7 +295,7 @@ namespace UnityEngine
         private static GameObject CreateCopies(GameObject source, Dictionary<object, object> map,
             List<(Component, Component)> pairs)
         {
-            var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag };
+            var copy = new GameObject(source.name) { layer = source.layer };
             if (!source.activeSelf)
                 copy.SetActive(false);
             map[source] = copy;

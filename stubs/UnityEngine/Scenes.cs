@@ -23,7 +23,7 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => _data is { Loaded: true };
         public bool IsValid() => _data != null;
 
-        public GameObject[] GetRootGameObjects()
+        internal GameObject[] GetRootGameObjects()
         {
             Scene self = this;
             return EngineLoop.LiveObjects.Where(go => go.transform.parent == null && go.scene == self).ToArray();
