@@ -354,11 +354,10 @@ namespace UnityEngine
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || (!type.IsValueType && !type.IsDefined(typeof(SerializableAttribute))))
                 return value;
-            object result = type.IsValueType ? value : Activator.CreateInstance(type, true);
             if (type.IsValueType)
-                result = CopyStruct(value, map);
-            else
-                CopyFields(value, result, map);
+                return CopyStruct(value, map);
+            object result = Activator.CreateInstance(type, true);
+            CopyFields(value, result, map);
             return result;
         }
 
