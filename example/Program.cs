@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection.Emit;
 using System.Threading;
+using Code;
 using Code.Game;
 using Code.Game.Cleaning.Player;
 using Code.Infrastructure.App;
@@ -26,7 +27,7 @@ namespace Example
     {
         public static int Main()
         {
-            ProjectAssets.Register();
+            ProjectAssets.Register(); // as the editor imports the project's Assets folder
             if (!Editor.Play())
                 return 1;
 

@@ -84,7 +84,7 @@ namespace Tests
             MarkAndConfirm(30f);
             Vector3 target = Marker.transform.position;
             Assert.Contains($"Hit {target}", Log.ToString());
-            int frames = (int)Math.Ceiling((Vector3.Distance(Vector3.zero, target) - 0.15f) / (3f / 60f));
+            int frames = (int)Math.Ceiling((Vector3.Distance(SpawnPoint, target) - 0.15f) / (3f / 60f));
             Assert.Contains($"{frames} frames", TimelineRows.Single());
 
             Click("Wait");
@@ -143,7 +143,7 @@ namespace Tests
             Assert.Single(Object.FindObjectsByType<PlayerControlsProvider>());
 
             Hold("OpenMovement/Movement", 0, 1, 20);
-            Assert.True(Player.transform.position.z > 0.5f);
+            Assert.True(Player.transform.position.z > SpawnPoint.z + 0.5f);
         }
     }
 }

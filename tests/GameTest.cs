@@ -1,6 +1,8 @@
 using System.Linq;
+using Code;
 using Code.Game.Cleaning.Player;
 using Code.Game.Gameplay.Player;
+using Code.Game.TestingLevel;
 using Code.Infrastructure.App;
 using Code.Infrastructure.Camera;
 using Code.Infrastructure.SceneLoader;
@@ -28,6 +30,7 @@ namespace Tests
         protected static AppStates AppState => Root.Resolve<AppStateMachine>().CurrentState;
         protected static CameraStateMachine CameraMachine => Root.Resolve<CameraStateMachine>();
         protected static Transform Camera => CameraMachine.Camera.transform;
+        protected static Vector3 SpawnPoint => Testing.Resolve<TestingLevelData>().playerSpawnPoint.position;
         protected static GameObject Player => Object.FindAnyObjectByType<PlayerControlsProvider>()?.gameObject;
         protected static string[] Buttons => Object.FindObjectsByType<Button>().Select(b => b.name).ToArray();
 

@@ -13,7 +13,7 @@ namespace Tests
             Hold("OpenMovement/Movement", 0, 1, 30);
             EngineLoop.Run(60);
             Vector3 stopped = Player.transform.position;
-            Assert.True(stopped.x > 1f && System.Math.Abs(stopped.z) < 0.01f, $"expected to walk along the camera's right-turned forward, at {stopped}");
+            Assert.True(stopped.x > 1f && System.Math.Abs(stopped.z - SpawnPoint.z) < 0.01f, $"expected to walk along the camera's right-turned forward, at {stopped}");
 
             EngineLoop.Run(30);
             Assert.True(Vector3.Distance(stopped, Player.transform.position) < 0.001f);
@@ -42,7 +42,7 @@ namespace Tests
         [Fact]
         public void WalkingThroughASegmentTriggerLogsEnteredAndExited()
         {
-            Hold("OpenMovement/Movement", 0, 1, 240);
+            Hold("OpenMovement/Movement", 0, 1, 280);
             Assert.Contains("Entered TestMiniOffice", Log.ToString());
             Assert.Contains("Exited TestMiniOffice", Log.ToString());
             Assert.True(Log.ToString().IndexOf("Entered TestMiniOffice") < Log.ToString().IndexOf("Exited TestMiniOffice"));

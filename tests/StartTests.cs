@@ -1,4 +1,5 @@
 using System.Linq;
+using Code;
 using Code.Game.Gameplay.Player;
 using Code.Game.OfficeGame.Entities;
 using Code.Game.OfficeGame.Location;
@@ -51,7 +52,7 @@ namespace Tests
             Assert.Equal(loader.GetScene(SceneId.Testing), SceneManager.GetActiveScene());
             Assert.True(loader.GetScene(SceneId.FirstTestingSegment).isLoaded);
             Assert.True(loader.GetScene(SceneId.SecondTestingSegment).isLoaded);
-            Assert.Equal(Vector3.zero, Player.transform.position);
+            Assert.Equal(SpawnPoint, Player.transform.position);
             Assert.False(Player.GetComponent<MovementController>().Freeze);
             Assert.NotNull(Object.FindAnyObjectByType<BattleActionDecisionPanel>());
             Assert.NotNull(Object.FindAnyObjectByType<BattleTimelinePanel>());

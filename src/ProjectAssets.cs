@@ -1,5 +1,6 @@
-// Stand-ins for the Unity project's assets, which engine files would hold: the scenes (as content
-// builders), ConfigReferences and every config it names, and the prefabs. Art is a blank placeholder.
+// Stand-ins for the project's own assets, which engine files in its Assets folder would hold: the scenes
+// (as content builders), ConfigReferences and every config it names, the prefabs, the audio clips and
+// the input actions. Art is a blank placeholder. The host registers them once before it plays.
 using System;
 using System.Reflection;
 using Code.Game;
@@ -35,7 +36,7 @@ using UnityEngine.Audio;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
 
-namespace Example
+namespace Code
 {
     public static class ProjectAssets
     {
@@ -152,6 +153,7 @@ namespace Example
         private static void BuildTesting()
         {
             var spawnPoint = new GameObject("PlayerSpawnPoint");
+            spawnPoint.transform.position = new Vector3(0, 0, -2);
             SetField(new GameObject("SceneInstaller", typeof(TestingLevelSceneInstaller)).GetComponent<TestingLevelSceneInstaller>(),
                 "testingLevelData", new TestingLevelData { playerSpawnPoint = spawnPoint.transform });
             Box("Floor", null, new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40), "Environment", false);
