@@ -50,8 +50,17 @@ namespace Tests
             Hold("BattleMode/Watchment", 100, 0, 3);
             Assert.Equal(30f, Camera.rotation.eulerAngles.y, 1);
 
-            Hold("BattleMode/Watchment", 0, -1000, 1);
-            Hold("BattleMode/Movement", 0, 1, 30);
+            Hold("BattleMode/Watchment", 0, -450, 1);
+            Action("BattleMode/Movement").Hold(new Vector2(0, 1));
+            RunUntil(() => Camera.position.y < 0.3f);
+            float z = Camera.position.z;
+            EngineLoop.Run(10);
+            Assert.InRange(Camera.position.y, 0.25f, 0.3f);
+            Assert.True(Camera.position.z > z + 1f, $"expected to slide along the floor from z {z}, at {Camera.position}");
+            Action("BattleMode/Movement").Release();
+
+            Camera.position = new Vector3(Camera.position.x, 0.1f, Camera.position.z);
+            EngineLoop.Step();
             Assert.InRange(Camera.position.y, 0.25f, 0.3f);
         }
 
@@ -115,8 +124,7 @@ namespace Tests
             EngineLoop.Run(5);
             Assert.NotNull(Object.FindAnyObjectByType<HoloCop>());
             Action("BattleMode/Cancel").Press();
-            RunUntil(() => Buttons.Contains("Move"));
-            Assert.Null(Object.FindAnyObjectByType<HoloCop>());
+            RunUntil(() => Object.FindAnyObjectByType<HoloCop>() == null);
 
             Click("PlayerAttackMMA");
             EngineLoop.Run(5);

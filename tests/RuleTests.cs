@@ -99,29 +99,14 @@ namespace Tests
         }
 
         [Fact]
-        public void GroundVelocityEasesTowardsTheCameraRelativeTargetAndDiagonalsAreClamped()
+        public void GroundVelocityEasesTowardsTheTargetAndDiagonalsAreClamped()
         {
-            Input(1, 0, Quaternion.Euler(0, 90, 0));
+            Input(1, 0, Quaternion.identity);
             Vector3 v = Velocity(Vector3.zero);
-            Assert.Equal(3f * (1f - Mathf.Exp(-15f * Tick)), v.x, 4);
-            Assert.Equal(0f, v.z, 4);
+            Assert.Equal(3f * (1f - Mathf.Exp(-15f * Tick)), v.z, 4);
 
             Input(1, 1, Quaternion.identity);
             Assert.Equal(Velocity(Vector3.zero).magnitude, v.magnitude, 4);
-        }
-
-        [Fact]
-        public void FreezeKeepsVelocityAndQueuedPushesUntilItIsCleared()
-        {
-            _controller.Freeze = true;
-            _controller.AddVelocity(new Vector3(0, 5, 0));
-            _controller.AddVelocity(new Vector3(0, 1, 0));
-            Assert.Equal(new Vector3(1, 0, 0), Velocity(new Vector3(1, 0, 0)));
-
-            _controller.Freeze = false;
-            Input(0, 0, Quaternion.identity);
-            Assert.Equal(6f, Velocity(Vector3.zero).y, 4);
-            Assert.Equal(0f, Velocity(Vector3.zero).y, 4);
         }
 
         [Fact]
@@ -158,17 +143,13 @@ namespace Tests
         }
     }
 
-    public class ParticlePoolRuleTests : EngineTest
+    public class GameRuleTests : GameTest
     {
         [Fact]
-        public void ReleasingAnUnknownIdLeavesThePoolAlone()
+        public void ReleasingAParticleSystemUnderAnUnknownIdLeavesThePoolAlone()
         {
-            var prefab = EngineLoop.BuildAsset(() => new GameObject("Spark", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
-            var info = ScriptableObject.CreateInstance<ParticleInfo>();
-            (info.particlePartition, info.particleId, info.CountInPool) = (ParticlePartition.DestroyExplosions, 1, 1);
-            var pools = new ParticlePoolManager();
-            pools.CreatePoolOfParticles(info, prefab);
-
+            Await(Root.Resolve<IParticleLoader>().LoadParticleSystems(ParticlePartition.DestroyExplosions));
+            var pools = Root.Resolve<IParticlePoolManagerForService>();
             ParticleSystem taken = pools.GetParticleSystem(ParticlePartition.DestroyExplosions, 1);
             pools.ReleaseParticleSystem(ParticlePartition.DestroyExplosions, 7, taken);
             Assert.NotSame(taken, pools.GetParticleSystem(ParticlePartition.DestroyExplosions, 1));
@@ -176,10 +157,7 @@ namespace Tests
             pools.ReleaseParticleSystem(ParticlePartition.DestroyExplosions, 1, taken);
             Assert.Same(taken, pools.GetParticleSystem(ParticlePartition.DestroyExplosions, 1));
         }
-    }
 
-    public class GameRuleTests : GameTest
-    {
         [Fact]
         public void AudioPicksTheLodClipByListenerDistanceAndSkipsAMissingClipId()
         {

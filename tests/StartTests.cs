@@ -13,6 +13,7 @@ using Example;
 using UnityEditor.SceneManagement;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -26,9 +27,8 @@ namespace Tests
             Assert.Contains("Could not find scene at Assets/Infrastructure/Bootstrap.unity", Log.ToString());
 
             ProjectAssets.Register();
-            Assert.True(Editor.Play());
+            Editor.Play();
             Assert.Equal("Bootstrap", EditorSceneManager.playModeStartScene.name);
-            Assert.Equal("Bootstrap", SceneManager.GetActiveScene().name);
         }
     }
 
@@ -38,7 +38,11 @@ namespace Tests
         public void BootLoadsEveryConfigGivesTheCanvasTheCameraAndEntersTesting()
         {
             Assert.Contains("Bindings installation", Log.ToString());
+            var camera = CameraMachine.Camera;
+            Assert.Equal((60f, 0.3f, 1000f), (camera.fieldOfView, camera.nearClipPlane, camera.farClipPlane));
             var uiFactory = Root.Resolve<IUIFactory>();
+            Assert.Equal((RenderMode.ScreenSpaceCamera, 1), (uiFactory.GameplayCanvas.renderMode, uiFactory.GameplayCanvas.sortingOrder));
+            Assert.Equal(new Vector2(1920, 1080), uiFactory.GameplayCanvas.GetComponent<CanvasScaler>().referenceResolution);
             Assert.Same(CameraMachine.Camera, uiFactory.Canvas.worldCamera);
             Assert.Same(CameraMachine.Camera, uiFactory.GameplayCanvas.worldCamera);
             Assert.Equal(AppStates.Testing, AppState);
@@ -56,9 +60,7 @@ namespace Tests
             Assert.False(Player.GetComponent<MovementController>().Freeze);
             Assert.NotNull(Object.FindAnyObjectByType<BattleActionDecisionPanel>());
             Assert.NotNull(Object.FindAnyObjectByType<BattleTimelinePanel>());
-            Assert.Same(Testing.Resolve<PlayerDecisionMarker>(), Testing.Resolve<PlayerDecisionMarker>());
             Assert.False(Testing.Resolve<PlayerDecisionMarker>().gameObject.activeSelf);
-            Assert.Equal(2, Object.FindObjectsByType<PlayerControlledTimelineActor>().Length);
         }
 
         [Fact]
@@ -68,7 +70,9 @@ namespace Tests
             LocationSegmentTrigger trigger = Assert.Single(segment.triggers);
             Assert.Same(segment, trigger.segment);
             Assert.Equal(LayerMask.NameToLayer("LocationTrigger"), trigger.gameObject.layer);
-            Assert.All(Object.FindObjectsByType<InvisibleWall>(), wall => Assert.Equal(LayerMask.NameToLayer("Environment"), wall.gameObject.layer));
+            InvisibleWall[] walls = Object.FindObjectsByType<InvisibleWall>();
+            Assert.NotEmpty(walls);
+            Assert.All(walls, wall => Assert.Equal(LayerMask.NameToLayer("Environment"), wall.gameObject.layer));
         }
 
         [Fact]

@@ -143,10 +143,10 @@ namespace UnityEngine
     {
         public CameraType cameraType;
         public bool orthographic;
-        public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
+        public float orthographicSize;
+        public float fieldOfView;
+        public float nearClipPlane;
+        public float farClipPlane;
         public CameraClearFlags clearFlags;
         public Color backgroundColor;
     }
