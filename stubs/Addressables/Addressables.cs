@@ -64,7 +64,7 @@ namespace UnityEngine.AddressableAssets
         });
 
         public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key) =>
-            Start(() => (IList<IResourceLocation>)Entries(key).Select(e => (IResourceLocation)new Location(e.key)).ToList());
+            Start(() => (IList<IResourceLocation>)Entries(key).Select(e => (IResourceLocation)new Location()).ToList());
 
         public static void Release<T>(AsyncOperationHandle<T> handle)
         {
@@ -128,8 +128,6 @@ namespace UnityEngine.AddressableAssets
 
         private sealed class Location : IResourceLocation
         {
-            public Location(string primaryKey) => PrimaryKey = primaryKey;
-            public string PrimaryKey { get; }
         }
     }
 }
@@ -167,7 +165,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 {
     public interface IResourceLocation
     {
-        string PrimaryKey { get; }
     }
 }
 

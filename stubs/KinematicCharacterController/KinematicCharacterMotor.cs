@@ -16,7 +16,6 @@ namespace KinematicCharacterController
 
     public struct HitStabilityReport
     {
-        public bool IsStable;
     }
 
     public class KinematicCharacterMotor : MonoBehaviour
@@ -61,7 +60,7 @@ namespace KinematicCharacterController
             Vector3.ProjectOnPlane(direction, surfaceNormal).normalized;
 
         /// <summary>Before-update hook, ground probing (always stable, flat) and the post-grounding hook.</summary>
-        internal void UpdatePhase1(float deltaTime)
+        internal void ProbeGround(float deltaTime)
         {
             CharacterController.BeforeCharacterUpdate(deltaTime);
             LastGroundingStatus = GroundingStatus;
@@ -70,7 +69,7 @@ namespace KinematicCharacterController
         }
 
         /// <summary>Rotation and velocity from the controller, the move itself and the after-update hook.</summary>
-        internal void UpdatePhase2(float deltaTime)
+        internal void Move(float deltaTime)
         {
             Quaternion rotation = TransientRotation;
             CharacterController.UpdateRotation(ref rotation, deltaTime);

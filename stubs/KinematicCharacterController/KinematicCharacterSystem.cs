@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace KinematicCharacterController
 {
-    public class KCCSettings : ScriptableObject
+    public class CharacterSystemSettings : ScriptableObject
     {
         public bool AutoSimulation = true;
         public bool Interpolate = true;
@@ -19,7 +19,7 @@ namespace KinematicCharacterController
     {
         private static KinematicCharacterSystem _instance;
 
-        public static KCCSettings Settings { get; private set; }
+        public static CharacterSystemSettings Settings { get; private set; }
         public static List<KinematicCharacterMotor> CharacterMotors { get; } = new();
         public static List<PhysicsMover> PhysicsMovers { get; } = new();
 
@@ -29,17 +29,17 @@ namespace KinematicCharacterController
                 return;
             var systemObject = new GameObject("KinematicCharacterSystem");
             DontDestroyOnLoad(systemObject);
-            Settings = ScriptableObject.CreateInstance<KCCSettings>();
+            Settings = ScriptableObject.CreateInstance<CharacterSystemSettings>();
             _instance = systemObject.AddComponent<KinematicCharacterSystem>();
         }
 
         public static void Simulate(float deltaTime, List<KinematicCharacterMotor> motors, List<PhysicsMover> movers)
         {
             foreach (KinematicCharacterMotor motor in motors)
-                motor.UpdatePhase1(deltaTime);
+                motor.ProbeGround(deltaTime);
             foreach (KinematicCharacterMotor motor in motors)
             {
-                motor.UpdatePhase2(deltaTime);
+                motor.Move(deltaTime);
                 motor.transform.SetPositionAndRotation(motor.TransientPosition, motor.TransientRotation);
             }
         }

@@ -6,14 +6,9 @@ namespace ObservableCollections
 {
     public readonly struct DictionaryAddEvent<TKey, TValue>
     {
-        public DictionaryAddEvent(TKey key, TValue value)
-        {
-            Key = key;
-            Value = value;
-        }
+        public DictionaryAddEvent(TKey key) => Key = key;
 
         public TKey Key { get; }
-        public TValue Value { get; }
     }
 
     public class ObservableDictionary<TKey, TValue>
@@ -26,7 +21,7 @@ namespace ObservableCollections
         public void Add(TKey key, TValue value)
         {
             _dictionary.Add(key, value);
-            _added.OnNext(new DictionaryAddEvent<TKey, TValue>(key, value));
+            _added.OnNext(new DictionaryAddEvent<TKey, TValue>(key));
         }
 
         public bool Remove(TKey key) => _dictionary.Remove(key);

@@ -131,12 +131,12 @@ namespace UnityEngine
 
     public enum CameraType
     {
-        Game = 1
+        Game
     }
 
     public enum CameraClearFlags
     {
-        Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4
+        Skybox
     }
 
     public class Camera : Behaviour
@@ -153,7 +153,7 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace
+        ScreenSpaceCamera
     }
 
     public class Canvas : Behaviour
@@ -218,7 +218,7 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode
         {
-            ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize
+            ScaleWithScreenSize
         }
 
         public ScaleMode uiScaleMode;
@@ -305,7 +305,7 @@ namespace UnityEngine.Pool
         public void Release(T element)
         {
             if (_collectionCheck && _inactive.Contains(element))
-                throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
+                throw new InvalidOperationException($"{element} is already back in the pool.");
             _onRelease?.Invoke(element);
             if (_inactive.Count < _maxSize)
                 _inactive.Push(element);

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static Vector2 zero => new(0, 0);
 
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3 : IEquatable<Vector3>
@@ -229,7 +228,6 @@ namespace UnityEngine
         public bool Equals(Quaternion other) => this == other;
         public override bool Equals(object obj) => obj is Quaternion q && this == q;
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => $"({x:F3}, {y:F3}, {z:F3}, {w:F3})";
     }
 
     public static class Mathf
@@ -249,8 +247,5 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
-
-        public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
     }
 }

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum SimulationMode
     {
-        FixedUpdate, Update, Script
+        FixedUpdate, Script
     }
 
     public enum QueryTriggerInteraction

@@ -34,7 +34,6 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => _data?.GetHashCode() ?? 0;
         public static bool operator ==(Scene a, Scene b) => a.Equals(b);
         public static bool operator !=(Scene a, Scene b) => !a.Equals(b);
-        public override string ToString() => name;
 
         internal sealed class SceneData
         {
