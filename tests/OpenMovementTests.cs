@@ -37,6 +37,13 @@ namespace Tests
             Hold("OpenMovement/Movement", 0, 1, 20);
             Vector3 head = Player.GetComponentInChildren<PlayerCameraTarget>().transform.position;
             Assert.Equal(head, Camera.position);
+
+            var turned = new GameObject("Turned").transform;
+            turned.rotation = Quaternion.Euler(20f, 90f, 0f);
+            ((OpenMovementCameraState)CameraMachine.CurrentBaseState).SetTarget(turned);
+            EngineLoop.Step();
+            Assert.Equal(90f, Camera.rotation.eulerAngles.y, 1);
+            Assert.Equal(20f, Camera.rotation.eulerAngles.x, 1);
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace Code.Game.Gameplay.Player
 
         [TabGroup("Jumping")] public BonusOrientationMethod BonusOrientationMethod = BonusOrientationMethod.None;
         [TabGroup("Jumping")] public float BonusOrientationSharpness = 10f;
-        [TabGroup("Jumping")] public float BonusOrientationGravitySharpness;
+        [TabGroup("Jumping")] public float BonusOrientationGravitySharpness = 0.01f;
         [TabGroup("Jumping")] public Vector3 Gravity = new(0, -30f, 0);
 
         [TabGroup("Misc")] public List<Collider> IgnoredColliders = new();
@@ -170,7 +170,6 @@ namespace Code.Game.Gameplay.Player
                 }
                 else
                 {
-                    BonusOrientationGravitySharpness = 0.01f;
                     // In the air the up axis leans toward the current velocity direction, at a
                     // rate scaled down by BonusOrientationGravitySharpness.
                     Vector3 smoothedGravityDir = Vector3.Slerp(currentUp, Motor.Velocity.normalized,

@@ -23,14 +23,18 @@ namespace Code.Game.Gameplay.Player
         public OpenMovementCameraState(CameraStateMachineContext context) : base(context) { }
 
         /// <summary>
-        /// Snaps the camera to the target's position and rotation at once; afterwards LateUpdate
-        /// copies only the position.
+        /// Snaps the camera to the target's position and rotation at once and starts the look angles
+        /// from that rotation; afterwards LateUpdate copies only the position.
         /// </summary>
         public void SetTarget(Transform target)
         {
             _target = target;
             Context.cameraLoadedData.Camera.transform.position = _target.position;
             Context.cameraLoadedData.Camera.transform.rotation = _target.rotation;
+
+            var euler = _target.rotation.eulerAngles;
+            _rotation.x = euler.y;
+            _rotation.y = euler.x > 180 ? euler.x - 360 : euler.x;
         }
 
         #region Данные камеры

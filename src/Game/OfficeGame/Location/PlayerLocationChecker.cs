@@ -34,7 +34,6 @@ namespace Code.Game.OfficeGame.Location
                 return;
 
             (_currentSegment, _previousSegment) = (_previousSegment, _currentSegment);
-            _currentSegment = locationSegmentTrigger.segment;
         }
     }
 }
