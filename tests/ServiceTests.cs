@@ -39,13 +39,22 @@ namespace Tests
             EngineLoop.Run(20);
             Assert.True(source.isPlaying);
             audio.CancelMusic(AudioPartition.SFX, 1);
+            audio.PlayRepeatedly(AudioPartition.SFX, 1, AudioGroupType.Music, Camera).Forget();
             EngineLoop.Run(2);
             Assert.False(source.isPlaying);
             Assert.Null(source.resource);
+            AudioSource again = Object.FindObjectsByType<AudioSource>().Single(s => s.isPlaying);
+            audio.CancelMusic(AudioPartition.SFX, 1);
+            EngineLoop.Run(2);
+            Assert.False(again.isPlaying);
 
             var listener = new GameObject("Listener").AddComponent<AudioListener>();
             audio.SetAudioListener(listener);
             Assert.False(Camera.GetComponent<AudioListener>().enabled);
+
+            audio.PlayOneShot(AudioPartition.SFX, 1, AudioGroupType.SFX, Camera, AudioSourceType.Full3D).Forget();
+            AudioSource followed = Object.FindObjectsByType<AudioSource>().Single(s => s.isPlaying);
+            RunUntil(() => !followed.isPlaying);
 
             var mixer = new SingleConfig<AudioMixerSettings>();
             float decibels = 0f;
@@ -53,6 +62,16 @@ namespace Tests
             Await(audio.ChangeGroupVolume(AudioGroupType.Music, 0.1f, 0.5f));
             mixer.Config.mixerAsset.GetFloat("Music", out decibels);
             Assert.Equal(-20f, decibels, 3);
+
+            audio.ChangeGroupVolume(AudioGroupType.Music, 0.01f, 1f).Forget();
+            Await(audio.ChangeGroupVolume(AudioGroupType.Music, 1f, 0.1f));
+            EngineLoop.Run(60);
+            mixer.Config.mixerAsset.GetFloat("Music", out decibels);
+            Assert.Equal(0f, decibels, 3);
+
+            bool applied = false;
+            Await(audio.ApplyParameter("Music", -10f, 0f, () => applied = true));
+            Assert.True(applied);
 
             factory.UnloadAudioClips(AudioPartition.SFX);
             Assert.Null(((AudioReferenceSingle)factory.ReferenceDictionary[AudioPartition.SFX][1]).Clip);
@@ -110,6 +129,11 @@ namespace Tests
             Await(loader.LoadSceneAsync(SceneId.SecondTestingSegment, LoadSceneMode.Single, false));
             EngineLoop.Run(2);
             Assert.False(testing.isLoaded);
+            Assert.True(loader.GetScene(SceneId.SecondTestingSegment).isLoaded);
+
+            Scene second = loader.GetScene(SceneId.SecondTestingSegment);
+            Await(loader.LoadSceneAsync(SceneId.SecondTestingSegment, LoadSceneMode.Single, false));
+            Assert.False(second.isLoaded);
             Assert.True(loader.GetScene(SceneId.SecondTestingSegment).isLoaded);
         }
 

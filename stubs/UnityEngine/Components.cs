@@ -257,6 +257,7 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalAdditionalCameraData : Behaviour
     {
         public bool renderPostProcessing;
+        public bool renderShadows;
     }
 
     public static class CameraExtensions

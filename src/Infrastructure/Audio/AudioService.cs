@@ -101,7 +101,9 @@ namespace Code.Infrastructure.Audio
 
             if (sourceType == AudioSourceType.Full3D)
             {
-                audioSource.PlayOneShot(GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position)));
+                audioSource.PlayOneShot(_audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
+                    ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position))
+                    : GetSingleClip(groupPartition, id));
             }
 
             await UniTask.NextFrame();
@@ -147,8 +149,9 @@ namespace Code.Infrastructure.Audio
                     audioSource.resource = GetSingleClip(groupPartition, id);
 
                 if (sourceType == AudioSourceType.Full3D)
-                    audioSource.resource =
-                        GetLODClip(groupPartition, id, GetLODLevelOnPosition(position));
+                    audioSource.resource = _audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
+                        ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(position))
+                        : GetSingleClip(groupPartition, id);
             }
 
             audioSource.outputAudioMixerGroup = _audioMixerGroups[audioGroupType];
@@ -162,7 +165,8 @@ namespace Code.Infrastructure.Audio
             {
                 cancellationTokenSource.Dispose();
                 _pool.ReleaseSource(audioSource);
-                ReleaseCancellationSource(groupPartition, id);
+                if (_cancellationTokenSources.GetValueOrDefault(new AudioPartitionIdPair(groupPartition, id)) == cancellationTokenSource)
+                    ReleaseCancellationSource(groupPartition, id);
                 return;
             }
 
@@ -195,8 +199,9 @@ namespace Code.Infrastructure.Audio
                     audioSource.resource = GetSingleClip(groupPartition, id);
 
                 if (sourceType == AudioSourceType.Full3D)
-                    audioSource.resource =
-                        GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position));
+                    audioSource.resource = _audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
+                        ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position))
+                        : GetSingleClip(groupPartition, id);
             }
 
             audioSource.outputAudioMixerGroup = _audioMixerGroups[audioGroupType];
@@ -210,7 +215,8 @@ namespace Code.Infrastructure.Audio
             {
                 cancellationTokenSource.Dispose();
                 _pool.ReleaseSource(audioSource);
-                ReleaseCancellationSource(groupPartition, id);
+                if (_cancellationTokenSources.GetValueOrDefault(new AudioPartitionIdPair(groupPartition, id)) == cancellationTokenSource)
+                    ReleaseCancellationSource(groupPartition, id);
                 return;
             }
 
@@ -280,7 +286,10 @@ namespace Code.Infrastructure.Audio
             _mixer.GetFloat(effectName, out float startValue);
 
             if (time == 0)
+            {
                 _mixer.SetFloat(effectName, value);
+                callback?.Invoke();
+            }
             else
             {
                 if (cts != null)
@@ -307,7 +316,7 @@ namespace Code.Infrastructure.Audio
             _volumeCancellationSources[groupType] = cts ?? new CancellationTokenSource();
             await ApplyParameter(_audioMixerGroups[groupType].name, 
                 Mathf.Log10(value == 0 ? 0.001f : value) * 20, time, 
-                callback, cts);
+                callback, _volumeCancellationSources[groupType]);
         }
     }
 }

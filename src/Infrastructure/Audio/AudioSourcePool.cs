@@ -38,6 +38,7 @@ namespace Code.Infrastructure.Audio
             _prefabHandle = Addressables.LoadAssetAsync<GameObject>(_prefabConfigHandle.Result.sourcePrefab);
             _settings = _handles.Result.ToDictionary(x => x.sourceType);
             await _prefabHandle.ToUniTask();
+            _sourcePrefab = _prefabHandle.Result;
             
             _pool = new ObjectPool<AudioSource>(CreateItem,
                 onRelease: OnRelease,
@@ -88,6 +89,7 @@ namespace Code.Infrastructure.Audio
         {
             Addressables.Release(_handles);
             Addressables.Release(_prefabConfigHandle);
+            _pool.Clear();
             
             if (_sourcePrefab)
                 Addressables.Release(_sourcePrefab);

@@ -31,6 +31,7 @@ namespace Code.Infrastructure.Camera
             _camera = cameraObject.AddComponent<UnityEngine.Camera>();
             var universalCameraData = _camera.GetUniversalAdditionalCameraData();
             universalCameraData.renderPostProcessing = _config.PostProcessing;
+            universalCameraData.renderShadows = _config.RenderShadows;
             
 
             _camera.cameraType = CameraType.Game;
@@ -57,7 +58,7 @@ namespace Code.Infrastructure.Camera
         public void Dispose()
         {
             Addressables.Release(_configHandle);
-            Addressables.ReleaseInstance(_camera.gameObject);
+            UnityEngine.Object.Destroy(_camera.gameObject);
         }
     }
 }

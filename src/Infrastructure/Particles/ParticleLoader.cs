@@ -47,7 +47,10 @@ namespace Code.Infrastructure.Particles
                 if(!_particleSystemHandles[partition].ContainsKey(particleInfo.Key))
                     _particleSystemHandles[partition].Add(particleInfo.Key,Addressables.LoadAssetAsync<GameObject>(particleInfo.Value.particleSystem));
                 else
+                {
+                    Addressables.Release(_particleSystemHandles[partition][particleInfo.Key]);
                     _particleSystemHandles[partition][particleInfo.Key] = Addressables.LoadAssetAsync<GameObject>(particleInfo.Value.particleSystem);
+                }
             
             foreach (KeyValuePair<int,AsyncOperationHandle<GameObject>> handle in _particleSystemHandles[partition])
                 await handle.Value;

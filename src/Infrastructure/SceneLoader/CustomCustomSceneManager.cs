@@ -37,8 +37,7 @@ namespace Code.Infrastructure.SceneLoader
             Action<Scene, ContainerBuilder> overrideParent = null)
         {
             if (loadMode == LoadSceneMode.Single)
-                for (int i = 0; i < _loadedScenes.Count; i++)
-                    UnloadSceneAsync(_loadedScenes.Keys.ToList()[i]).Forget();
+                await UniTask.WhenAll(_loadedScenes.Keys.ToList().Select(UnloadSceneAsync).ToArray());
             
             if (extraInstall != null)
                 ContainerScope.OnSceneContainerBuilding += extraInstall;

@@ -12,7 +12,7 @@ namespace Code.Infrastructure.Utils
 	{
 		private AsyncOperationHandle<TConfig> _configHandle;
 
-		public TConfig Config => _configHandle.IsDone == false ? default : _configHandle.Result;
+		public TConfig Config => _configHandle.IsValid() == false || _configHandle.IsDone == false ? default : _configHandle.Result;
 
 		public async UniTask<TConfig> LoadConfig()
 		{
