@@ -122,9 +122,11 @@ namespace Tests
             EnterBattle();
             Click("PlayerAttackMMA");
             EngineLoop.Run(5);
-            Assert.NotNull(Object.FindAnyObjectByType<HoloCop>());
+            var copy = Object.FindAnyObjectByType<HoloCop>().GetComponent<KinematicCharacterMotor>();
+            copy.SetPositionAndRotation(new Vector3(5, 0, 5), Quaternion.identity);
             Action("BattleMode/Cancel").Press();
             RunUntil(() => Object.FindAnyObjectByType<HoloCop>() == null);
+            Assert.Equal(Player.transform.position, copy.TransientPosition);
 
             Click("PlayerAttackMMA");
             EngineLoop.Run(5);

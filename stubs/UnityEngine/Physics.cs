@@ -105,18 +105,16 @@ namespace UnityEngine
         {
         }
 
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             Vector3 dir = direction.normalized;
-            var hits = Query(layerMask, QueryTriggerInteraction.UseGlobal)
+            var hit = Query(layerMask, QueryTriggerInteraction.UseGlobal)
                 .Select(c => (collider: c, hit: Cast(origin, dir, c.bounds, out Vector3 normal), normal))
                 .Where(h => h.hit > 0f && h.hit <= maxDistance)
                 .OrderBy(h => h.hit)
-                .Take(results.Length).ToList();
-            for (int i = 0; i < hits.Count; i++)
-                results[i] = new RaycastHit
-                    { collider = hits[i].collider, distance = hits[i].hit, normal = hits[i].normal, point = origin + dir * hits[i].hit };
-            return hits.Count;
+                .FirstOrDefault();
+            hitInfo = new RaycastHit { collider = hit.collider, distance = hit.hit, normal = hit.normal, point = origin + dir * hit.hit };
+            return hit.collider != null;
         }
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,

@@ -229,7 +229,7 @@ namespace Code.OfficeGame.BattleMode.Actions
         {
             Vector3 origin = _cameraStateMachine.Camera.transform.position;
             Vector3 direction = _cameraStateMachine.Camera.transform.forward;
-            int ray = Physics.RaycastNonAlloc(origin, direction, _hitBuffer, Mathf.Infinity, _navMeshMask);
+            int ray = Physics.Raycast(origin, direction, out _hitBuffer[0], Mathf.Infinity, _navMeshMask) ? 1 : 0;
 
             if (ray == 0) return;
             

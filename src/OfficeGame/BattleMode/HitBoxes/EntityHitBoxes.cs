@@ -38,7 +38,7 @@ namespace Code.OfficeGame.BattleMode.HitBoxes
             if (_activePart == part)
                 return;
 
-            _alreadyHitTargets.Clear();
+            DisableAllHitboxes();
             _activePart = part;
 
             if (_colliderMap.TryGetValue(part, out var c))

@@ -38,6 +38,7 @@ namespace Code.OfficeGame.BattleMode.Actions.Attacks
         {
             _currentFrame = 0;
             Finished = false;
+            _waitForEnterTokenSource?.Dispose();
             _waitForEnterTokenSource = new CancellationTokenSource();
             _decisionResultCode = BattleActionDecisionResultCode.CancelDecision;
             

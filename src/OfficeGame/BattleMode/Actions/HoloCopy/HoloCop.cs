@@ -59,7 +59,7 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
             animator.transform.localPosition = Vector3.zero;
             animator.transform.localRotation = Quaternion.identity;
             
-            originMotor.SetPositionAndRotation(_initialMotorPosition, _initialMotorRotation);
+            motor.SetPositionAndRotation(_initialMotorPosition, _initialMotorRotation);
             
             animator.applyRootMotion = prev;
 

@@ -21,7 +21,7 @@ namespace Code.OfficeGame.BattleMode.Actions.Player
             BattleActionType decidedAction = BattleActionType.None;
             BattleActionDecisionResult decision = new();
             
-            while (decidedAction == BattleActionType.None || ctx.IsCancellationRequested)
+            while (decidedAction == BattleActionType.None && !ctx.IsCancellationRequested)
             {
                 Cursor.lockState = CursorLockMode.Confined;
                 
@@ -48,6 +48,7 @@ namespace Code.OfficeGame.BattleMode.Actions.Player
                 }
             }
             
+            ctx.ThrowIfCancellationRequested();
             SetCurrentAction(BattleActions[decidedAction], decision.FrameDuration);
         }
 
