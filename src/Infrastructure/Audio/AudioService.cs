@@ -101,9 +101,7 @@ namespace Code.Infrastructure.Audio
 
             if (sourceType == AudioSourceType.Full3D)
             {
-                audioSource.PlayOneShot(_audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
-                    ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position))
-                    : GetSingleClip(groupPartition, id));
+                audioSource.PlayOneShot(GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position)));
             }
 
             await UniTask.NextFrame();
@@ -149,9 +147,8 @@ namespace Code.Infrastructure.Audio
                     audioSource.resource = GetSingleClip(groupPartition, id);
 
                 if (sourceType == AudioSourceType.Full3D)
-                    audioSource.resource = _audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
-                        ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(position))
-                        : GetSingleClip(groupPartition, id);
+                    audioSource.resource =
+                        GetLODClip(groupPartition, id, GetLODLevelOnPosition(position));
             }
 
             audioSource.outputAudioMixerGroup = _audioMixerGroups[audioGroupType];
@@ -199,9 +196,8 @@ namespace Code.Infrastructure.Audio
                     audioSource.resource = GetSingleClip(groupPartition, id);
 
                 if (sourceType == AudioSourceType.Full3D)
-                    audioSource.resource = _audioFactory.ReferenceDictionary[groupPartition][id] is AudioReferenceLODed
-                        ? GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position))
-                        : GetSingleClip(groupPartition, id);
+                    audioSource.resource =
+                        GetLODClip(groupPartition, id, GetLODLevelOnPosition(parent.position));
             }
 
             audioSource.outputAudioMixerGroup = _audioMixerGroups[audioGroupType];
@@ -255,6 +251,9 @@ namespace Code.Infrastructure.Audio
 
         public AudioClip GetLODClip(AudioPartition groupPartition, int id, AudioLODLevel lodLevel)
         {
+            if (_audioFactory.ReferenceDictionary[groupPartition][id] is not AudioReferenceLODed)
+                return GetSingleClip(groupPartition, id);
+
             switch (lodLevel)
             {
                 case AudioLODLevel.Interior:
