@@ -29,7 +29,7 @@ namespace Code.Game
     {
          private Loading _ui2CamLoading;
 
-         private Container _thatRightContainer;
+         private Container _container;
 
          private Canvas _canvas;
 
@@ -86,19 +86,19 @@ namespace Code.Game
             // relies on InitializeCamera having stored it.
             _ui2CamLoading = new(2, () =>
             {
-                Camera camera = _thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
-                var factoryInitializer = _thatRightContainer.Resolve<IUIFactoryInitializer>();
+                Camera camera = _container.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
+                var factoryInitializer = _container.Resolve<IUIFactoryInitializer>();
                 factoryInitializer.SetCanvasCamera(camera);
             });
         }
 
         private void Bootstrap(Container container)
         {
-            _thatRightContainer = container;
+            _container = container;
 
             // Steps are attached as method groups on services resolved now, and EssentialLoadEnded
             // is the completion callback that starts the game.
-            new Loading(0, () => EssentialLoadEnded(_thatRightContainer))
+            new Loading(0, () => EssentialLoadEnded(_container))
                 .AttachProcess(container.Resolve<ICustomSceneManagerInitializer>().LoadConfigs)
                 .AttachProcess(container.Resolve<IInputServiceInitializer>().LoadConfigs)
                 .AttachProcess(InitializeCamera)
@@ -125,14 +125,14 @@ namespace Code.Game
         
         private async UniTask InitializeCamera()
         {
-            var cameraFactory = _thatRightContainer.Resolve<ICameraFactory>();
+            var cameraFactory = _container.Resolve<ICameraFactory>();
 
             CameraStateMachineContext.CameraLoadedData cameraLoadedData = await cameraFactory.CreateCameraStateMachine();
             // Stored in the context before the state machine is resolved and switched, since
             // camera states read the camera through Context.cameraLoadedData.
-            _thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
+            _container.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
             
-            var cameraStateMachine = _thatRightContainer.Resolve<CameraStateMachine>();
+            var cameraStateMachine = _container.Resolve<CameraStateMachine>();
 
             // The machine is put in CameraMode.None before the runner is created.
             await cameraStateMachine.SwitchState(CameraMode.None);
@@ -146,7 +146,7 @@ namespace Code.Game
         
         private async UniTask InitializeUIFactory()
         {
-            var uiFactoryInitializer = _thatRightContainer.Resolve<IUIFactoryInitializer>();
+            var uiFactoryInitializer = _container.Resolve<IUIFactoryInitializer>();
             // Configs are loaded before the canvas is assigned, and progress is reported only
             // after both.
             await uiFactoryInitializer.LoadConfigs();
