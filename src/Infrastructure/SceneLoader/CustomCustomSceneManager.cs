@@ -41,7 +41,7 @@ namespace Code.Infrastructure.SceneLoader
             
             if (extraInstall != null)
                 ContainerScope.OnSceneContainerBuilding += extraInstall;
-            if (overrideParent!=null && overrideParent != null)
+            if (overrideParent != null)
                 ContainerScope.OnSceneContainerBuilding += overrideParent;
 
             _loadedScenes.Add(id,AddressableAssets::Addressables.LoadSceneAsync(_sceneInfos[id].SceneAsset, LoadSceneMode.Additive));
@@ -50,7 +50,7 @@ namespace Code.Infrastructure.SceneLoader
             if (extraInstall != null)
                 ContainerScope.OnSceneContainerBuilding -= extraInstall;
             
-            if (overrideParent!=null && overrideParent != null)
+            if (overrideParent != null)
                 ContainerScope.OnSceneContainerBuilding -= overrideParent;
 
             if (setActive)
