@@ -31,7 +31,6 @@ namespace Code.OfficeGame.BattleMode.Actions
 
         private PlayerDecisionMarker _playerDecisionMarker;
         private Vector3 _lastViewedPosition;
-        private RaycastHit[] _hitBuffer = new RaycastHit[1];
 
         [Inject]
         public void Construct(CameraStateMachine cameraStateMachine, IInputService inputService,
@@ -184,7 +183,7 @@ namespace Code.OfficeGame.BattleMode.Actions
             Vector3 start = _movementController.Motor.TransientPosition;
             _path = new NavMeshPath();
 
-            if ((_targetPosition - start).sqrMagnitude > 0.0225f &&
+            if ((_targetPosition - start).sqrMagnitude > StoppingDistance * StoppingDistance &&
                 NavMesh.CalculatePath(start, _targetPosition, NavMesh.AllAreas, _path) &&
                 _path.corners.Length > 0)
             {
@@ -229,11 +228,8 @@ namespace Code.OfficeGame.BattleMode.Actions
         {
             Vector3 origin = _cameraStateMachine.Camera.transform.position;
             Vector3 direction = _cameraStateMachine.Camera.transform.forward;
-            int ray = Physics.Raycast(origin, direction, out _hitBuffer[0], Mathf.Infinity, _navMeshMask) ? 1 : 0;
-
-            if (ray == 0) return;
+            if (!Physics.Raycast(origin, direction, out RaycastHit hit, Mathf.Infinity, _navMeshMask)) return;
             
-            RaycastHit hit = _hitBuffer[0];
             _playerDecisionMarker.MoveMarker(hit.point);
             _lastViewedPosition = hit.point;
         }
