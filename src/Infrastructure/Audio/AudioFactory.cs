@@ -23,8 +23,7 @@ namespace Code.Infrastructure.Audio
 
         public async UniTask LoadConfigs()
         {
-            bool check = await _label.CheckLabelExists();
-            if (check == false) return;
+            if (!await _label.CheckLabelExists()) return;
             _configsHandle = Addressables.LoadAssetsAsync<AudioInfoConfig>(_label, null);
             await _configsHandle.ToUniTask();
 

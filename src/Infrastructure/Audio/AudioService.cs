@@ -251,23 +251,19 @@ namespace Code.Infrastructure.Audio
 
         public AudioClip GetLODClip(AudioPartition groupPartition, int id, AudioLODLevel lodLevel)
         {
-            if (_audioFactory.ReferenceDictionary[groupPartition][id] is not AudioReferenceLODed)
+            if (_audioFactory.ReferenceDictionary[groupPartition][id] is not AudioReferenceLODed lodReference)
                 return GetSingleClip(groupPartition, id);
 
             switch (lodLevel)
             {
                 case AudioLODLevel.Interior:
-                    AudioReferenceLODed audioReferenceLODedInterior = (AudioReferenceLODed)_audioFactory.ReferenceDictionary[groupPartition][id];
-                    return audioReferenceLODedInterior.Interior;
+                    return lodReference.Interior;
                 case AudioLODLevel.Close:
-                    AudioReferenceLODed audioReferenceLODedClose = (AudioReferenceLODed)_audioFactory.ReferenceDictionary[groupPartition][id];
-                    return audioReferenceLODedClose.Close;
+                    return lodReference.Close;
                 case AudioLODLevel.Distant:
-                    AudioReferenceLODed audioReferenceLODedDistant = (AudioReferenceLODed)_audioFactory.ReferenceDictionary[groupPartition][id];
-                    return audioReferenceLODedDistant.Distant;
+                    return lodReference.Distant;
                 case AudioLODLevel.Far:
-                    AudioReferenceLODed audioReferenceLODedFar = (AudioReferenceLODed)_audioFactory.ReferenceDictionary[groupPartition][id];
-                    return audioReferenceLODedFar.Far;
+                    return lodReference.Far;
             }
 
             return null;

@@ -26,8 +26,7 @@ namespace Code.Infrastructure.Particles
 
         public ParticleSystem GetParticleSystem(ParticlePartition partition, int id)
         {
-            var oneShot = _poolDictionary[partition][id].Get();
-            return oneShot;
+            return _poolDictionary[partition][id].Get();
         }
 
         public void ReleaseParticleSystem(ParticlePartition partition, int id, ParticleSystem particleSystem)
