@@ -18,7 +18,7 @@ namespace Code.Infrastructure.Camera
         
         public CameraFactory(IConfigLocator configLocator)
         {
-            _gameCameraConfigReference = configLocator.TryGetConfigAssetReference<global::Code.Infrastructure.Camera.GameCamera>();
+            _gameCameraConfigReference = configLocator.TryGetConfigAssetReference<GameCamera>();
         }
 
         public async UniTask<CameraStateMachineContext.CameraLoadedData> CreateCameraStateMachine()

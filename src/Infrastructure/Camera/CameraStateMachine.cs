@@ -15,8 +15,8 @@ namespace Code.Infrastructure.Camera
             var cameraOpenMovementCameraState = new OpenMovementCameraState(StateMachineContext);
             States.Add(cameraOpenMovementCameraState.MyState, cameraOpenMovementCameraState);
             
-            var battleActonCameraState = new CameraBattleModeState(StateMachineContext);
-            States.Add(battleActonCameraState.MyState, battleActonCameraState);
+            var battleModeCameraState = new CameraBattleModeState(StateMachineContext);
+            States.Add(battleModeCameraState.MyState, battleModeCameraState);
             
             var noneCameraState = new NoneCameraState(StateMachineContext);
             States.Add(noneCameraState.MyState, noneCameraState);

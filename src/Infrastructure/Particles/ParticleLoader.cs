@@ -22,10 +22,10 @@ namespace Code.Infrastructure.Particles
         {
             _poolManagerForFabric = poolManagerForFabric;
             _label = configLocator.TryGetManyConfigAssetReferences<ParticleInfo>();
-            for (int partitionCount = 0; partitionCount < typeof(ParticlePartition).GetEnumValues().Length; partitionCount++)
+            for (int partitionIndex = 0; partitionIndex < typeof(ParticlePartition).GetEnumValues().Length; partitionIndex++)
             {
-                ParticleInfos.Add((ParticlePartition)partitionCount,new Dictionary<int, ParticleInfo>());
-                _particleSystemHandles.Add((ParticlePartition)partitionCount,new Dictionary<int, AsyncOperationHandle<GameObject>>());
+                ParticleInfos.Add((ParticlePartition)partitionIndex,new Dictionary<int, ParticleInfo>());
+                _particleSystemHandles.Add((ParticlePartition)partitionIndex,new Dictionary<int, AsyncOperationHandle<GameObject>>());
             }
         }
 

@@ -10,8 +10,8 @@ namespace Code.Infrastructure.UI
 	{ 
 		public UIPanelType PanelType { get; set; }
 		
-		public abstract UniTask Open(CancellationToken cts = default);
-		public abstract UniTask Close(CancellationToken cts = default);
+		public abstract UniTask Open(CancellationToken cancellationToken = default);
+		public abstract UniTask Close(CancellationToken cancellationToken = default);
 
 		public void Dispose()
 		{

@@ -9,7 +9,7 @@ namespace Code.Game.OfficeGame.Location
     {
         private ISceneLoader _sceneLoader;
 
-        public PlayerLocationManager(ISceneLoader sceneLoader, KinematicCharacterMotor kinematicCharacterController)
+        public PlayerLocationManager(ISceneLoader sceneLoader, KinematicCharacterMotor kinematicCharacterMotor)
         {
             _sceneLoader = sceneLoader;
             
@@ -21,7 +21,7 @@ namespace Code.Game.OfficeGame.Location
             };
 
             _sceneLoader.LoadSceneAsync((SceneId)lastPositionData.LocationID, LoadSceneMode.Additive, false);
-            kinematicCharacterController.SetPositionAndRotation(lastPositionData.Position, lastPositionData.Rotation);
+            kinematicCharacterMotor.SetPositionAndRotation(lastPositionData.Position, lastPositionData.Rotation);
         }
     }
 }

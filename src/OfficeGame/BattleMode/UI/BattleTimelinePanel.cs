@@ -28,13 +28,13 @@ namespace Code.OfficeGame.BattleMode.UI
             row.text = $"Entity {action.EntityId}: {action.Frame} frames";
         }
 
-        public override UniTask Open(CancellationToken cts = default)
+        public override UniTask Open(CancellationToken cancellationToken = default)
         {
             gameObject.SetActive(true);
             return UniTask.CompletedTask;
         }
 
-        public override UniTask Close(CancellationToken cts = default)
+        public override UniTask Close(CancellationToken cancellationToken = default)
         {
             gameObject.SetActive(false);
             return UniTask.CompletedTask;
