@@ -104,7 +104,7 @@ namespace Code.Game.OfficeGame.BattleMode
             var camTransform = Context.cameraLoadedData.Camera.transform;
             var deltaTime = Time.unscaledDeltaTime;
 
-            // 1. Rotation Logic
+            // Rotation Logic
             if (!battleDeciding || _rightClickHold)
             {
                 _rotation.x += _mouseDelta.x * _sensitivityX;
@@ -114,7 +114,7 @@ namespace Code.Game.OfficeGame.BattleMode
                 camTransform.rotation = Quaternion.Euler(_rotation.y, _rotation.x, 0f);
             }
 
-            // 2. Movement Logic (WASD)
+            // Movement Logic (WASD)
             Vector3 intent = camTransform.forward * _movement.y + camTransform.right * _movement.x;
             
             // Normalize intent if moving diagonally to prevent faster speeds
@@ -122,7 +122,7 @@ namespace Code.Game.OfficeGame.BattleMode
 
             Vector3 targetPos = camTransform.position;
 
-            // 3. Unstuck / Depenetrate (De-overlap before moving)
+            // Unstuck / Depenetrate (De-overlap before moving)
             targetPos = Depenetrate(targetPos);
 
             if (intent.sqrMagnitude > 0.0001f)
@@ -130,7 +130,7 @@ namespace Code.Game.OfficeGame.BattleMode
                 // Scale intent by speed and time
                 Vector3 intendedMove = intent * (_moveSpeed * deltaTime);
 
-                // 4. Collide and Slide (Bouncing down corridors)
+                // Collide and Slide (Bouncing down corridors)
                 targetPos = CollideAndSlide(targetPos, intendedMove);
             }
 
@@ -138,8 +138,8 @@ namespace Code.Game.OfficeGame.BattleMode
         }
 
         /// <summary>
-        /// Resolves any existing overlaps to prevent jitter from unity floating point errors. 
-        /// Now safely accounts for target geometry rotation.
+        /// Resolves any existing overlaps to prevent jitter from unity floating point errors, taking
+        /// the rotation of the overlapped geometry into account.
         /// </summary>
         private Vector3 Depenetrate(Vector3 position)
         {
